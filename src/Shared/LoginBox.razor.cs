@@ -73,7 +73,7 @@ namespace GarnoTix.Shared
                 stack.OpenComponent<MudButton>(32);
                 stack.AddAttribute(33, "Color", Color.Secondary);
                 stack.AddAttribute(34, "Variant", Variant.Filled);
-                stack.AddAttribute(35, "DisableElevation", true);
+                stack.AddAttribute(35, "DropShadow", false);
                 stack.AddAttribute(36, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, Login));
                 stack.AddAttribute(37, "ChildContent", new RenderFragment(button =>
                 {

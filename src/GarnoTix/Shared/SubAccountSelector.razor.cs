@@ -37,7 +37,7 @@ namespace GarnoTix.Shared
                     stack.AddAttribute(8, "Label", "Please select a Subaccount");
                     stack.AddAttribute(9, "Value", SelectedSubAccount);
                     stack.AddAttribute(10, "ValueChanged", EventCallback.Factory.Create<ArrayOfSubAccountInfoSubAccountInfo>(this, s => OnSelectedSubaccountChanged(s)));
-                    stack.AddAttribute(11, "SearchFunc", new Func<string, Task<IEnumerable<ArrayOfSubAccountInfoSubAccountInfo>>>(SearchSubAccount));
+                    stack.AddAttribute(11, "SearchFunc", new Func<string, CancellationToken, Task<IEnumerable<ArrayOfSubAccountInfoSubAccountInfo>>>((value, token) => SearchSubAccount(value)));
                     stack.AddAttribute(12, "Variant", Variant.Outlined);
                     stack.AddAttribute(13, "ToStringFunc", new Func<ArrayOfSubAccountInfoSubAccountInfo, string>(subAccount => subAccount.Name));
                     stack.CloseComponent();
@@ -47,7 +47,7 @@ namespace GarnoTix.Shared
                         stack.OpenComponent<MudAutocomplete<ArrayOfPaymentAccountNEWTblPaymentAccountNEWTbl>>(14);
                         stack.AddAttribute(15, "FullWidth", true);
                         stack.AddAttribute(16, "Label", "Please select a Merchant Location");
-                        stack.AddAttribute(17, "SearchFunc", new Func<string, Task<IEnumerable<ArrayOfPaymentAccountNEWTblPaymentAccountNEWTbl>>>(SearchMerchantLocation));
+                        stack.AddAttribute(17, "SearchFunc", new Func<string, CancellationToken, Task<IEnumerable<ArrayOfPaymentAccountNEWTblPaymentAccountNEWTbl>>>((value, token) => SearchMerchantLocation(value)));
                         stack.AddAttribute(18, "ToStringFunc", new Func<ArrayOfPaymentAccountNEWTblPaymentAccountNEWTbl, string>(location => location.Name));
                         stack.AddAttribute(19, "Variant", Variant.Outlined);
                         stack.AddAttribute(20, "Value", selectedMerchantLocation);
