@@ -91,6 +91,7 @@ namespace GarnoTix.Shared
                 InvalidCredentials();
                 return;
             }
+            _navigation.NavigateTo("/pay");
         }
 
         private void InvalidCredentials()
