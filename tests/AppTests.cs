@@ -52,9 +52,9 @@ namespace GarnoTix.Tests
             return listed;
         }
 
-        private async Task<IRenderedComponent<App>> OpenPayAs(string username, string password)
+        private async Task<IRenderedComponent<App>> OpenPayAsAlice()
         {
-            Assert.True(await _service.Login(username, password));
+            Assert.True(await _service.Login("alice", "alice-pass"));
             var app = Open("/pay");
             // SubAccountSelector renders again once its sub-accounts are loaded.
             app.WaitForState(() => app.FindComponent<SubAccountSelector>().RenderCount > 1);
@@ -110,7 +110,7 @@ namespace GarnoTix.Tests
         [Fact]
         public async Task Pay_SeveralLocations_SaveShowsGatewayPageForSelection()
         {
-            var app = await OpenPayAs("alice", "alice-pass");
+            var app = await OpenPayAsAlice();
 
             Assert.Equal(new[] { "Downtown Store" }, Choose(app, 0, "down", "Downtown Store"));
             Choose(app, 1, "", "Back Office");
@@ -129,7 +129,7 @@ namespace GarnoTix.Tests
         [Fact]
         public async Task NewPayment_GivesFreshIframeWithNewBlzIdAndToken()
         {
-            var app = await OpenPayAs("alice", "alice-pass");
+            var app = await OpenPayAsAlice();
             Choose(app, 0, "", "Downtown Store");
             Choose(app, 1, "", "Front Counter");
             var first = SavedIframeUrl(app);
@@ -147,7 +147,7 @@ namespace GarnoTix.Tests
         [Fact]
         public async Task Pay_OnePayFactoLocation_IsChosenForTheUser_AndSendsNoPaymentSource()
         {
-            var app = await OpenPayAs("alice", "alice-pass");
+            var app = await OpenPayAsAlice();
 
             Choose(app, 0, "", "Airport Kiosk");
             app.WaitForAssertion(() => Assert.False(app.Find("button.mud-button-filled").HasAttribute("disabled")));
@@ -161,7 +161,7 @@ namespace GarnoTix.Tests
         [Fact]
         public async Task Pay_NoLocations_ShowsWarning_AndSaveStaysDisabled()
         {
-            var app = await OpenPayAs("alice", "alice-pass");
+            var app = await OpenPayAsAlice();
 
             Choose(app, 0, "", "Warehouse Outlet");
 
