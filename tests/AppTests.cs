@@ -111,6 +111,11 @@ namespace GarnoTix.Tests
         public async Task Pay_SeveralLocations_SaveShowsGatewayPageForSelection()
         {
             var app = await OpenPayAsAlice();
+            // The user leaves the page and comes back: the page left must not set up an iframe any more.
+            var left = app.FindComponent<Pay>().Instance;
+            Navigation.NavigateTo("/");
+            Navigation.NavigateTo("/pay");
+            app.WaitForState(() => app.FindComponent<SubAccountSelector>().RenderCount > 1);
 
             Assert.Equal(new[] { "Downtown Store" }, Choose(app, 0, "down", "Downtown Store"));
             Choose(app, 1, "", "Back Office");
@@ -124,6 +129,7 @@ namespace GarnoTix.Tests
             Assert.Matches("anymidTransaction=[0-9a-f]{32}&", url);
             Assert.Contains("paymentsource=walkin", url);
             Assert.Equal("SelraDor - RetailPay", app.FindComponent<Pay>().Instance.browserTitle);
+            Assert.Empty(left.iframeUrl);
         }
 
         [Fact]

@@ -8,7 +8,7 @@ using MudBlazor;
 namespace GarnoTix.Pages
 {
     [Route("/pay")]
-    public class Pay : ComponentBase
+    public class Pay : ComponentBase, IDisposable
     {
         [Inject]
 
@@ -44,16 +44,8 @@ namespace GarnoTix.Pages
 
         protected override async Task OnInitializedAsync()
         {
-            _service.SavedSubAccount += () =>
-            {
-                SetupIframe();
-                return;
-            };
-            _service.MakeNewPayment += () => 
-            {
-                MakeNewPayment();
-                return;
-            };
+            _service.SavedSubAccount += SetupIframe;
+            _service.MakeNewPayment += MakeNewPayment;
             if (await _service.DisplayMode() == "browser")
             {
                 browserTitle = "SelraDor - RetailPay";
@@ -101,6 +93,12 @@ namespace GarnoTix.Pages
             }
 
             return true;
+        }
+
+        public void Dispose()
+        {
+            _service.SavedSubAccount -= SetupIframe;
+            _service.MakeNewPayment -= MakeNewPayment;
         }
     }
 }
