@@ -148,6 +148,13 @@ namespace GarnoTix.Tests
             Assert.NotEqual(Value(first, "blzID"), Value(second, "blzID"));
             Assert.NotEqual(Value(first, "anymidTransaction"), Value(second, "anymidTransaction"));
             Assert.Equal(Value(first, "mlocid"), Value(second, "mlocid"));
+
+            // The token request fails: the user is told, the overlay goes and the iframe stays.
+            _context.Services.GetRequiredService<HttpClient>().Dispose();
+            app.FindAll("header button").Single(b => b.TextContent == "New Payment").Click();
+            app.WaitForAssertion(() => Assert.Contains("The payment page could not be loaded", app.Find(".mud-dialog").TextContent));
+            Assert.Empty(app.FindAll(".mud-overlay .mud-progress-circular"));
+            Assert.Equal(second, app.Find("iframe").GetAttribute("src"));
         }
 
         [Fact]

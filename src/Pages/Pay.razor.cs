@@ -61,7 +61,17 @@ namespace GarnoTix.Pages
                 _service.ShowHideOverlay(true);
 
                 var blzID = Guid.NewGuid();
-                string _token =await _service.GetToken((int)_service.SubAccount.Priovider_ID);
+                string _token;
+                try
+                {
+                    _token = await _service.GetToken((int)_service.SubAccount.Priovider_ID);
+                }
+                catch (Exception)
+                {
+                    _service.ShowHideOverlay(false);
+                    await _dialog.ShowMessageBox("Error", "The payment page could not be loaded. Please try again.");
+                    return;
+                }
 
                 iframeUrl = $"{_service.AnyGatewayUrl}/payment/?nobrand=false&source=RetailPay&billerId={_service.Credentials.BillerID}&payerId=0&providerId={_service.SubAccount.Priovider_ID}&transactionId=0&userId={_service.Credentials.UserID}&fromAPI=true&paymenttype=CC&blzID={blzID}&anymidTransaction={_token}{(SendPaymentSource() ? "&&paymentsource=walkin" : string.Empty)}&&mlocid={_service.MerchantLocation.Id}";
 
