@@ -61,10 +61,10 @@ namespace GarnoTix.Pages
                 _service.ShowHideOverlay(true);
 
                 var blzID = Guid.NewGuid();
-                string _token;
+                string token;
                 try
                 {
-                    _token = await _service.GetToken((int)_service.SubAccount.Priovider_ID);
+                    token = await _service.GetToken((int)_service.SubAccount.Priovider_ID);
                 }
                 catch (Exception)
                 {
@@ -73,7 +73,7 @@ namespace GarnoTix.Pages
                     return;
                 }
 
-                iframeUrl = $"{_service.AnyGatewayUrl}/payment/?nobrand=false&source=RetailPay&billerId={_service.Credentials.BillerID}&payerId=0&providerId={_service.SubAccount.Priovider_ID}&transactionId=0&userId={_service.Credentials.UserID}&fromAPI=true&paymenttype=CC&blzID={blzID}&anymidTransaction={_token}{(SendPaymentSource() ? "&&paymentsource=walkin" : string.Empty)}&&mlocid={_service.MerchantLocation.Id}";
+                iframeUrl = $"{_service.AnyGatewayUrl}/payment/?nobrand=false&source=RetailPay&billerId={_service.Credentials.BillerID}&payerId=0&providerId={_service.SubAccount.Priovider_ID}&transactionId=0&userId={_service.Credentials.UserID}&fromAPI=true&paymenttype=CC&blzID={blzID}&anymidTransaction={token}{(SendPaymentSource() ? "&&paymentsource=walkin" : string.Empty)}&&mlocid={_service.MerchantLocation.Id}";
 
                 _service.ShowHideOverlay(false);
                 RefreshPage();
